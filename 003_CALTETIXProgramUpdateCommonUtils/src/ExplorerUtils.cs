@@ -1,0 +1,30 @@
+using System;
+using System.Diagnostics;
+using CALTETIX.ProgramUpdate.Common.Log;
+
+namespace CALTETIX.ProgramUpdate.Common.Utils
+{
+    public class ExplorerUtils
+    {
+        /// <summary>
+        /// Opens a link or file with its default handler; returns false and logs the message
+        /// instead of throwing when the start fails.
+        /// </summary>
+        public static bool OpenUri(string uri)
+        {
+            bool flag = false;
+
+            try
+            {
+                Process.Start(uri);
+                flag = true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(LogLevel.Error, "Open uri:" + uri + " failed, exception: " + ex.Message);
+            }
+
+            return flag;
+        }
+    }
+}

@@ -49,3 +49,17 @@ namespace Microsoft.Shell
         public delegate IntPtr MessageHandler(WM uMsg, IntPtr wParam, IntPtr lParam, out bool handled);
     }
 }
+
+namespace Microsoft.Shell
+{
+    /// <summary>
+    /// Window message identifiers.
+    /// </summary>
+    public enum WM
+    {
+        NULL = 0x0000,
+        ACTIVATE = 0x0006,
+        NCHITTEST = 0x0084,
+        SYSCOMMAND = 0x0112
+    }
+}

@@ -122,6 +122,8 @@ namespace CALTETIX.ProgramUpdate.Tool
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
+            // The window handle exists from here on, so the caption-button hit test can be hooked.
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle)?.AddHook(WndPorc);
         }
 
         /// <summary>
@@ -224,6 +226,16 @@ namespace CALTETIX.ProgramUpdate.Tool
         private void InitUpdatesWindowViewModel()
         {
             this.StateChanged += new EventHandler(_updateWindowWM.StateChanged);
+            // WndPorc makes the close button a system button, so its click arrives as Closing:
+            // while the overlay is visible it cancels the check, as OnRequestClose does.
+            this.Closing += (s, e) =>
+            {
+                if (loading_page.Visibility == Visibility.Visible)
+                {
+                    e.Cancel = true;
+                    OnRequestClose();
+                }
+            };
             _updateWindowWM.OnRequestClose += (s, e) =>
             {
                 OnRequestClose();

@@ -96,7 +96,7 @@ namespace CALTETIX.ProgramUpdate.Tool
 
         private void ChangeAppTheme(Color color, bool syncOtherWindow = false)
         {
-            string newTheme = Colors.Black == color ? "LightTheme.xaml" : "LightTheme.xaml";
+            string newTheme = Color.FromArgb(255, 0, 0, 0) == color ? "LightTheme.xaml" : "LightTheme.xaml";
             // Compares against the source path of the first merged dictionary; themeRes is null
             // when that dictionary has no Source, and then nothing is replaced.
             var themeRes = Application.Current.Resources.MergedDictionaries[0].Source?.OriginalString?.Contains(newTheme);

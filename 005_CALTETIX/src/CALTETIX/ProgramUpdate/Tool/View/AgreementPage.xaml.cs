@@ -48,7 +48,7 @@ namespace CALTETIX.ProgramUpdate.Tool.View
             // Each Windows user gets their own WebView2 user-data folder under the shared
             // application data path.
             var webviewUserDirectoryPath = System.IO.Path.Combine(AppConfig.Instance.CommonApplicationData, Environment.UserName);
-            var env = CoreWebView2Environment.CreateAsync(null, webviewUserDirectoryPath).Result;
+            var env = await CoreWebView2Environment.CreateAsync(null, webviewUserDirectoryPath);
 
             await webView.EnsureCoreWebView2Async(env);
             // Navigation starts before the scroll script is injected and before either handler is

@@ -1,5 +1,6 @@
 using CALTETIX.IPC.Pipe.Exceptions;
 using CALTETIX.IPC.Pipe.Extensions;
+using CALTETIX.IPC.Pipe.Helpers;
 using CALTETIX.IPC.Pipe.Logs;
 using CALTETIX.IPC.Pipe.Modules.NetworkLayer;
 using CALTETIX.IPC.Pipe.Modules.TransferLayer;

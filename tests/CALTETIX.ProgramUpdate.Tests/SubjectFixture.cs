@@ -1,0 +1,32 @@
+using CALTETIX.IPC.Pipe;
+using System;
+using Xunit;
+
+namespace CALTETIX.ProgramUpdate.Tests
+{
+    /// <summary>
+    /// Subject is static: every test that uses it runs in this collection, against one center and one
+    /// endpoint in the test process.
+    /// </summary>
+    [CollectionDefinition("Subject")]
+    public class SubjectCollection : ICollectionFixture<SubjectFixture>
+    {
+    }
+
+    public class SubjectFixture : IDisposable
+    {
+        public static readonly string CenterName = $"CALTETIX.Tests.{Environment.ProcessId}";
+
+        public SubjectFixture()
+        {
+            Subject.InitIPCCenter(CenterName);
+            Subject.InitIPCEndpoint(CenterName);
+        }
+
+        public void Dispose()
+        {
+            Subject.DisposeIPCEndpoint();
+            Subject.DisposeIPCCenter();
+        }
+    }
+}

@@ -16,7 +16,7 @@ namespace CALTETIX.ProgramUpdate.Common.Utils
 
             try
             {
-                Process.Start(uri);
+                Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
                 flag = true;
             }
             catch (Exception ex)

@@ -260,6 +260,10 @@ namespace CALTETIX.ProgramUpdate.Lib
 
                 LookupUpdaterResult = await GetUpdaters(target);
             }
+            catch (LookupUpdaterException)
+            {
+                // GetUpdaters set the result before it threw: keep it.
+            }
             catch (Exception ex)
             {
                 Logger.Log(LogLevel.FATAL, $"Status code: {profileStatusCode}, message: {ex.Message}\nstack trace: {ex.StackTrace}");

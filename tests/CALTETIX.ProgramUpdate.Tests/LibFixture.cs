@@ -10,15 +10,10 @@ namespace CALTETIX.ProgramUpdate.Tests
 {
     /// <summary>
     /// The Lib's singletons (SystemDataManager, UpdaterInfoManager, LookupUpdateTimerService) and
-    /// CoreConfig are shared: their tests run one after another in this collection. The local data
-    /// live in a temporary folder; each Serve starts the update-server stand-in on a copy of
+    /// CoreConfig are shared: their tests run one after another in the collection "Subject". The local
+    /// data live in a temporary folder; each Serve starts the update-server stand-in on a copy of
     /// Data/UpdateServer and points APISettings at it.
     /// </summary>
-    [CollectionDefinition("Lib")]
-    public class LibCollection : ICollectionFixture<LibFixture>
-    {
-    }
-
     public class LibFixture : IDisposable
     {
         private readonly string _root = Directory.CreateTempSubdirectory("programupdate-tests").FullName;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CALTETIX.ProgramUpdate.Tests
 {
-    [Collection("Lib")]
+    [Collection("Subject")]
     public class LibTests
     {
         private readonly LibFixture _lib;

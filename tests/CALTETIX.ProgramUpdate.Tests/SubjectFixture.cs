@@ -6,10 +6,10 @@ namespace CALTETIX.ProgramUpdate.Tests
 {
     /// <summary>
     /// Subject is static: every test that uses it runs in this collection, against one center and one
-    /// endpoint in the test process.
+    /// endpoint in the test process; so do the tests of the Lib's singletons and CoreConfig (LibFixture).
     /// </summary>
     [CollectionDefinition("Subject")]
-    public class SubjectCollection : ICollectionFixture<SubjectFixture>
+    public class SubjectCollection : ICollectionFixture<SubjectFixture>, ICollectionFixture<LibFixture>
     {
     }
 

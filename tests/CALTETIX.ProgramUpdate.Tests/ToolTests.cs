@@ -62,7 +62,10 @@ namespace CALTETIX.ProgramUpdate.Tests
         }
     }
 
-    [Collection("Lib")]
+    /// <summary>
+    /// CoreConfig is shared with the Lib's tests, which run in the collection "Subject".
+    /// </summary>
+    [Collection("Subject")]
     public class ToolCoreConfigTests
     {
         [Fact]

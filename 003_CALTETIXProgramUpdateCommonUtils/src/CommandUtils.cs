@@ -52,9 +52,10 @@ namespace CALTETIX.ProgramUpdate.Common.Utils
 
             StreamReader reader = p.StandardOutput;//截取输出流
             StreamReader readererror = p.StandardError;//截取错误信息
-            // Standard output is read fully before standard error, so the two are concatenated
-            // rather than interleaved.
-            output = reader.ReadToEnd() + readererror.ReadToEnd();
+            // Standard error is read while standard output is, so a child that fills either pipe
+            // cannot block; the two are concatenated rather than interleaved.
+            var error = readererror.ReadToEndAsync();
+            output = reader.ReadToEnd() + error.Result;
             p.WaitForExit();//等待执行
             int exitCode = p.ExitCode;
             p.Close();//关闭进程

@@ -105,9 +105,8 @@ namespace CALTETIX.ProgramUpdate.Common.Utils
         /// </summary>
         private static String GetSpecialFolderPath(int pCsidl)
         {
-            // 256 characters covers the classic maximum path length the API writes into this
-            // buffer.
-            StringBuilder sb = new StringBuilder(256);
+            // The API writes up to MAX_PATH (260) characters into this buffer.
+            StringBuilder sb = new StringBuilder(260);
             // Null window and token with flags 0 ask for the current user's folder as it currently
             // resolves.
             if (SHGetFolderPath(IntPtr.Zero, pCsidl, IntPtr.Zero, 0, sb) == 0)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -128,7 +129,7 @@ namespace CALTETIX.ProgramUpdate.Lib
         private ProgramUpdateAPIClient _API => ProgramUpdateAPIClient.Instance;
 
         [XmlIgnore]
-        public Profile Profile => XProfile?.DataRoot?.ProfileGroups?[0].Profiles?[0];
+        public Profile Profile => XProfile?.DataRoot?.ProfileGroups?.FirstOrDefault()?.Profiles?.FirstOrDefault();
 
         [XmlIgnore]
         public string ProfileID => Profile?.ProfileId;
@@ -308,7 +309,7 @@ namespace CALTETIX.ProgramUpdate.Lib
                     break;
                 }
 
-                if (retry == 1)
+                if (retry == 0)
                 {
                     if (listStatusCode == StatusCode.NoContent || listStatusCode == StatusCode.NotModified)
                     {

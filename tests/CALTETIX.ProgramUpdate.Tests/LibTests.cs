@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using CALTETIX.ProgramUpdate.Common.Models;
 using CALTETIX.ProgramUpdate.Common.Models.CustomEventArgs;
@@ -67,6 +69,14 @@ namespace CALTETIX.ProgramUpdate.Tests
         }
 
         [Fact]
+        public async Task Lookup_ProfileWithNoGroups_AsksForTheCheckListWithoutProfile()
+        {
+            var server = _lib.Serve(folder => File.WriteAllText(Path.Combine(folder, "LookupProfile.xml"),
+                "<DataRoot><ProfileGroups /></DataRoot>"));
+            Assert.Equal(LookupUpdaterResult.AllIsLatest, await LookupAsync(server));
+        }
+
+        [Fact]
         public async Task Lookup_CheckListAnsweredServiceUnavailableEachTime_GivesRemoteServerUnavailable()
         {
             // The stand-in answers 503 for a name it cannot read: here a folder.
@@ -127,6 +137,44 @@ namespace CALTETIX.ProgramUpdate.Tests
             }
 
             Assert.Equal(LookupUpdaterResult.AllIsLatest, completed?.Result);
+        }
+
+        private class GatedTimerService : AbstractTimerService
+        {
+            public readonly List<TaskCompletionSource> Runs = new List<TaskCompletionSource>();
+
+            public GatedTimerService() : base(0, Timeout.Infinite)
+            {
+            }
+
+            protected override Task OnAction(CancellationToken ct)
+            {
+                var run = new TaskCompletionSource();
+                lock (Runs)
+                {
+                    Runs.Add(run);
+                }
+                return run.Task;
+            }
+        }
+
+        [Fact]
+        public async Task RunWaitResultAsync_TickDuringTheRun_WaitsForTheNewerRun()
+        {
+            using (var service = new GatedTimerService())
+            {
+                var wait = service.RunWaitResultAsync(10000);
+                SpinWait.SpinUntil(() => service.Runs.Count == 1, 5000);
+                service.Change(0, Timeout.Infinite);
+                Assert.True(SpinWait.SpinUntil(() => service.Runs.Count == 2, 5000));
+
+                service.Runs[0].SetCanceled();
+                await Task.Delay(300);
+                Assert.False(wait.IsCompleted);
+
+                service.Runs[1].SetResult();
+                Assert.Same(wait, await Task.WhenAny(wait, Task.Delay(5000)));
+            }
         }
 
         [Fact]

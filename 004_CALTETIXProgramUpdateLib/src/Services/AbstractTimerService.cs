@@ -160,6 +160,7 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
             {
                 if (Event != null)
                 {
+                    Event.Dispose();
                     Event = null;
                 }
             }
@@ -199,7 +200,10 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
             {
                 WorkingTask = OnAction(_CTS.Token);
                 await WorkingTask;
-                WorkingTask = null;
+                if (_CTS == now)
+                {
+                    WorkingTask = null;
+                }
             }
             catch (OperationCanceledException)
             {
@@ -211,13 +215,18 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
             }
             finally
             {
-                WorkingTask = null;
-                _CTS = null;
-                Quick = false;
-
-                if (_Signal != null)
+                // A newer run that took over on a later tick owns the task, the token source and
+                // the end signal.
+                if (_CTS == now)
                 {
-                    _Signal.Set();
+                    WorkingTask = null;
+                    _CTS = null;
+                    Quick = false;
+
+                    if (_Signal != null)
+                    {
+                        _Signal.Set();
+                    }
                 }
             }
         }

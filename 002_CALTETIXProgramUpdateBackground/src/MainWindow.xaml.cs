@@ -31,7 +31,9 @@ namespace CALTETIX.ProgramUpdate.Background
         private const int DEVICE_NOTIFY_CALLBACK = 2;
 
         [DllImport("Powrprof.dll", SetLastError = true)]
-        static extern UInt32 PowerRegisterSuspendResumeNotification(UInt32 flags, ref DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS receipient, ref IntPtr registrationHandle);
+        static extern UInt32 PowerRegisterSuspendResumeNotification(UInt32 flags, IntPtr receipient, ref IntPtr registrationHandle);
+        [DllImport("Powrprof.dll", SetLastError = true)]
+        static extern UInt32 PowerUnregisterSuspendResumeNotification(IntPtr registrationHandle);
         IntPtr _pRecipient;
         IntPtr _registrationHandle;
         DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS _recipient;
@@ -50,7 +52,8 @@ namespace CALTETIX.ProgramUpdate.Background
             this._pRecipient = Marshal.AllocHGlobal(Marshal.SizeOf(this._recipient));
             Marshal.StructureToPtr(this._recipient, this._pRecipient, false);
 
-            UInt32 retVal = PowerRegisterSuspendResumeNotification(DEVICE_NOTIFY_CALLBACK, ref this._recipient, ref this._registrationHandle);
+            // The native block stays for the registration's life; _recipient keeps its callback alive.
+            UInt32 retVal = PowerRegisterSuspendResumeNotification(DEVICE_NOTIFY_CALLBACK, this._pRecipient, ref this._registrationHandle);
             if (retVal != 0)
             {
                 Logger.Log(LogLevel.DEBUG, "Error registering for power notifications: " + Marshal.GetLastWin32Error().ToString());
@@ -60,6 +63,13 @@ namespace CALTETIX.ProgramUpdate.Background
                 Logger.Log(LogLevel.DEBUG, "Successfully Registered for power notifications!");
             }
             #endregion
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            PowerUnregisterSuspendResumeNotification(this._registrationHandle);
+            Marshal.FreeHGlobal(this._pRecipient);
         }
 
         #region Power notification callback, checks for updates on resume

@@ -14,6 +14,7 @@ using CALTETIX.ProgramUpdate.Tool.View;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Interop;
 
 namespace CALTETIX.ProgramUpdate.Tool
 {
@@ -43,6 +44,9 @@ namespace CALTETIX.ProgramUpdate.Tool
             {
                 _updatesWindow = new UpdatesWindow();
                 _updatesWindow.Closed += UpdatesWindow_Closed;
+                // Owning the tip window or the check prompt needs a window handle, which a window
+                // that stays hidden (/HIDE) would not have yet.
+                new WindowInteropHelper(_updatesWindow).EnsureHandle();
             }
 
             if (CheckCommandLine("/UPDATENOTIFY"))
@@ -96,6 +100,7 @@ namespace CALTETIX.ProgramUpdate.Tool
             {
                 _updatesWindow = new UpdatesWindow();
                 _updatesWindow.Closed += UpdatesWindow_Closed;
+                new WindowInteropHelper(_updatesWindow).EnsureHandle();
             }
             var alist = new List<string>(args);
             if (alist.Contains("/UPDATENOTIFY"))

@@ -32,6 +32,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         {
             InitializeComponent();
             SystemParameters.StaticPropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(SystemParameters_StaticPropertyChanged);
+            Closed += (s, e) => SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged;
             _updateWindowWM = new UpdateWindowViewModel();
             InitUpdatesWindowViewModel();
             Resize();

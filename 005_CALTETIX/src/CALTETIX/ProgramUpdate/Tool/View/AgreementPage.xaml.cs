@@ -1,6 +1,6 @@
 /*
  * Shows the usage policy HTML in a WebView2 and enables the agree button only after the user has
- * scrolled to its end. Once the WebView2 is ready, an injected script posts a message on every
+ * scrolled to its end. Once the policy page has loaded, an injected script posts a message on every
  * page scroll. While the button is still disabled, each message runs a second script that reports
  * the page height, viewport height and scroll offset, and the page checks whether the bottom has
  * been reached. The title grid becomes visible when navigation completes.
@@ -51,15 +51,14 @@ namespace CALTETIX.ProgramUpdate.Tool.View
             var env = await CoreWebView2Environment.CreateAsync(null, webviewUserDirectoryPath);
 
             await webView.EnsureCoreWebView2Async(env);
-            // Navigation starts before the scroll script is injected and before either handler is
-            // attached.
+            // Navigation starts before either handler is attached; the scroll script is injected
+            // once the policy page has loaded, as a script run now would reach the old document.
             webView.NavigateToString(Properties.Resources.Policy);
 
 
             string script = @"window.addEventListener('scroll', function() {
             window.chrome.webview.postMessage({ type: 'Scroll' });
             }, false);";
-            webView.ExecuteScriptAsync(script).ContinueWith((_) => { });
             webView.WebMessageReceived += (sender, args) =>
             {
                 // Once BtnEnabled is true, further scroll messages are ignored.
@@ -68,6 +67,7 @@ namespace CALTETIX.ProgramUpdate.Tool.View
             webView.NavigationCompleted += (sender, args) =>
             {
                 grid_agreement_title.Visibility = System.Windows.Visibility.Visible;
+                webView.ExecuteScriptAsync(script).ContinueWith((_) => { });
             };
         }
         private async void OnScrolled()

@@ -84,9 +84,9 @@ namespace CALTETIX.ProgramUpdate.Tool.ViewModel
                         updaterInfos: null, historyUpdaterInfos: ipcResponse.Content?.UpdaterInfos));
                     break;
                 }
-                // Waits one second synchronously between attempts, so five failures take about
-                // five seconds plus the time of the requests.
-                Task.Delay(1000).Wait();
+                // Waits one second between attempts without blocking the caller's thread, so five
+                // failures take about five seconds plus the time of the requests.
+                await Task.Delay(1000);
                 retry--;
             }
         }

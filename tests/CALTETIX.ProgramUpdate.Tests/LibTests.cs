@@ -164,7 +164,7 @@ namespace CALTETIX.ProgramUpdate.Tests
             using (var service = new GatedTimerService())
             {
                 var wait = service.RunWaitResultAsync(10000);
-                SpinWait.SpinUntil(() => service.Runs.Count == 1, 5000);
+                Assert.True(SpinWait.SpinUntil(() => service.Runs.Count == 1, 5000));
                 service.Change(0, Timeout.Infinite);
                 Assert.True(SpinWait.SpinUntil(() => service.Runs.Count == 2, 5000));
 

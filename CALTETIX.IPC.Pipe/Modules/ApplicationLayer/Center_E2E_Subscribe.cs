@@ -25,10 +25,9 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
             string address = iPCPackageHead.SourceIPCAddress;
             ISender senderState = subscribe.Sender;
             _MessageHub.AddOrUpdateEndpointState(address, senderState);
-            string sourceAddress = iPCPackageHead.SourceIPCAddress;
             string topic = subscribe.Topic;
-            _MessageHub.RecordSubjects(sourceAddress, topic);
-            Logger.Log(LogLevel.Info, $"RecordSubscribe Topic:{topic},SourceAddress:{sourceAddress} ");
+            _MessageHub.RecordSubjects(address, topic);
+            Logger.Log(LogLevel.Info, $"RecordSubscribe Topic:{topic},SourceAddress:{address} ");
         }
 
         public override void Dispose()

@@ -65,9 +65,9 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
                 _MessageHub.TriggerResponse(id, result);
                 Logger.Log(LogLevel.Error, $"Regist response ipc error,Topic:{ content.Topic },Reason:" + ex.Message);
             }
-            var task = await _MessageHub.GetRequestTask(id);
+            var message = await _MessageHub.GetRequestTask(id);
             _MessageHub.PullRequest(id);
-            return (RegistResponseResult)task;
+            return (RegistResponseResult)message;
         }
 
         /// <summary>

@@ -185,8 +185,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
             _Lock_Requests.EnterReadLock();
             try
             {
-                var tcs = new TaskCompletionSource<IMessage>();
-                _Requests.TryGetValue(id, out tcs);
+                _Requests.TryGetValue(id, out var tcs);
                 return tcs.Task;
             }
             finally

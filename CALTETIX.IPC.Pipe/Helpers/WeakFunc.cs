@@ -14,7 +14,7 @@ namespace CALTETIX.IPC.Pipe.Helpers
         public object Execute(object parameter)
         {
             var func = GetDelegate();
-            return func == null ? null : (object)func((T)parameter);
+            return func == null ? null : func((T)parameter);
         }
     }
 }

@@ -65,8 +65,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
         {
             try
             {
-                byte[] data = ObjectSerializerUtil.ObjectToBytes(_EndpointState);
-                IPCTransfer?.Send(TransferType.EndpointStateRefresh_Broadcast_Receiver, data);
+                IPCTransfer?.Send(TransferType.EndpointStateRefresh_Broadcast_Receiver, ObjectSerializerUtil.ObjectToBytes(_EndpointState));
             }
             catch (Exception)
             {

@@ -55,8 +55,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
 
         private void Send(LookupTopicContent content)
         {
-            byte[] data = ObjectSerializerUtil.ObjectToBytes(content);
-            IPCTransfer?.Send(TransferType.LookupTopic_Response, data);
+            IPCTransfer?.Send(TransferType.LookupTopic_Response, ObjectSerializerUtil.ObjectToBytes(content));
         }
 
         public override void Dispose()

@@ -103,8 +103,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
         /// <param name="content">消息内容</param>
         private void Send(RegistResponseContent content)
         {
-            var sendData = ObjectSerializerUtil.ObjectToBytes(content);
-            IPCTransfer?.Send(TransferType.RegistResponse_Response, sendData);
+            IPCTransfer?.Send(TransferType.RegistResponse_Response, ObjectSerializerUtil.ObjectToBytes(content));
         }
 
         /// <summary>

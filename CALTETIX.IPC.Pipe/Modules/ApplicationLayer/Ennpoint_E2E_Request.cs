@@ -38,8 +38,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
                 return;
             Logger.Log(LogLevel.Info, $"Response Topic:{response.Topic}, AssociateID:{response.AssociateID}, Result:{response.Result}{response.ResultMessage}, Sender:{response.Sender.ProcessName}{response.Sender.PID}");
 
-            var id = response.AssociateID;
-            _MessageHub.TriggerResponse(id, response);
+            _MessageHub.TriggerResponse(response.AssociateID, response);
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
             LookupTopicResult result = ObjectSerializerUtil.BytesToObject<LookupTopicResult>(data);
             if (result == null)
                 return;
-            Guid guid = result.AssociateID;
-            _MessageHub.TriggerResponse(guid, result);
+            _MessageHub.TriggerResponse(result.AssociateID, result);
         }
 
         public async Task<LookupTopicResult> RequestAsync(LookupTopicContent content)

@@ -36,8 +36,7 @@ namespace CALTETIX.IPC.Pipe.Modules.ApplicationLayer
             var registResponseResult = ObjectSerializerUtil.BytesToObject<RegistResponseResult>(data);
             if (registResponseResult == null)
                 return;
-            var id = registResponseResult.AssociateID;
-            _MessageHub.TriggerResponse(id, registResponseResult);
+            _MessageHub.TriggerResponse(registResponseResult.AssociateID, registResponseResult);
         }
 
         /// <summary>

@@ -36,8 +36,8 @@ namespace CALTETIX.ProgramUpdate.Background
                     Shutdown();
                     return;
                 }
-                else if (SupervisorMode.Enterprise.Equals((SupervisorMode)CoreConfig.Instance.SupervisorMode)
-                           || SupervisorMode.Commercial.Equals((SupervisorMode)CoreConfig.Instance.SupervisorMode) && !CoreConfig.Instance.EnableCheck
+                else if (SupervisorMode.Enterprise.Equals(CoreConfig.Instance.SupervisorMode)
+                           || SupervisorMode.Commercial.Equals(CoreConfig.Instance.SupervisorMode) && !CoreConfig.Instance.EnableCheck
                            || !IsFirstInstanceCurrentSession())//Check if Background already run.
                 {
                     Shutdown();

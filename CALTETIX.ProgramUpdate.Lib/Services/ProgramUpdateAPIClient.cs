@@ -129,7 +129,7 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
                 {
                     File.WriteAllBytes(Settings.XmlFilePath(name, profileId, updaterId), await response.Content.ReadAsByteArrayAsync(ct));
                 }
-                return (StatusCode)(int)response.StatusCode;
+                return (StatusCode)response.StatusCode;
             }
         }
 

@@ -44,8 +44,7 @@ namespace CALTETIX.ProgramUpdate.Background
             this.InitializeComponent();
             #region UpdateCheckAtWakeup Workaroud
             this._registrationHandle = new IntPtr(0);
-            DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS recipient = new DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS();
-            this._recipient = recipient;
+            this._recipient = new DEVICE_NOTIFY_SUBSCRIBE_PARAMETERS();
             this._recipient.Callback = new DeviceNotifyCallbackRoutine(MainWindow.DeviceNotifyCallback);
             this._recipient.Context = IntPtr.Zero;
 

@@ -49,8 +49,7 @@ namespace CALTETIX.ProgramUpdate.Background.Core
             {
                 if (_initialize)
                 {
-                    bool status = DesktopNotificationManager.Instance.EnableNotification;
-                    Subject.Publish<ToastNotificationStateChangedResponse>(IPCTopic.ToastNotificationStateChanged, new ToastNotificationStateChangedResponse(status));
+                    Subject.Publish<ToastNotificationStateChangedResponse>(IPCTopic.ToastNotificationStateChanged, new ToastNotificationStateChangedResponse(DesktopNotificationManager.Instance.EnableNotification));
                 }
             }
             catch (Exception ex)

@@ -83,8 +83,7 @@ namespace CALTETIX.ProgramUpdate.Background.Core
                     if (lastNotifyTime != null && !((updateTimeNow - lastNotifyTime.Value).Days < CoreConfig.Instance.UpdateCheckNotifyDayInterval))
                     {
                         SystemDataManager.Instance.SetAndSaveLastNotifyTime(updateTimeNow);
-                        var module = AppModuleManager.Instance.GetModule(ModuleType.UpdaterUpdate);
-                        module.Startup("/UPDATENOTIFY", true);
+                        AppModuleManager.Instance.GetModule(ModuleType.UpdaterUpdate).Startup("/UPDATENOTIFY", true);
                     }
                 }
                 else if ((lastInterval >= CoreConfig.Instance.UpdateCheckAtWakeupDayInterval)

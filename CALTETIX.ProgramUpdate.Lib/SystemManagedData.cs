@@ -195,9 +195,7 @@ namespace CALTETIX.ProgramUpdate.Lib
             {
                 XProfile = new XmlLookupProfile();
 
-                var XCheckListFilePath = APISettings.Instance.XmlFilePath("GetCheckList", ProfileID, null);
-
-                XCheckList = new XmlGetCheckList(XCheckListFilePath);
+                XCheckList = new XmlGetCheckList(APISettings.Instance.XmlFilePath("GetCheckList", ProfileID, null));
 
                 if (XCheckList.DataRoot.Updaters != null)
                 {
@@ -207,8 +205,7 @@ namespace CALTETIX.ProgramUpdate.Lib
                     }
                 }
 
-                var path = APISettings.Instance.XmlHistoryFilePath();
-                foreach (var item in path)
+                foreach (var item in APISettings.Instance.XmlHistoryFilePath())
                 {
                     if (File.Exists(item))
                     {

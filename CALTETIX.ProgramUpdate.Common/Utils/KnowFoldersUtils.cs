@@ -92,9 +92,7 @@ namespace CALTETIX.ProgramUpdate.Common.Utils
             String dst = src;
             foreach (KeyValuePair<string, string> entry in KNOWN_FOLDERS)
             {
-                string key = entry.Key;
-                string value = entry.Value;
-                dst = dst.Replace(key, value);
+                dst = dst.Replace(entry.Key, entry.Value);
             }
             return dst;
         }

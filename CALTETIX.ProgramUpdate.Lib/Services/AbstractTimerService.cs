@@ -193,14 +193,14 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
                 _CTS.Cancel();
             }
 
-            var now = new CancellationTokenSource();
-            _CTS = now;
+            var cts = new CancellationTokenSource();
+            _CTS = cts;
 
             try
             {
                 WorkingTask = OnAction(_CTS.Token);
                 await WorkingTask;
-                if (_CTS == now)
+                if (_CTS == cts)
                 {
                     WorkingTask = null;
                 }
@@ -217,7 +217,7 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
             {
                 // A newer run that took over on a later tick owns the task, the token source and
                 // the end signal.
-                if (_CTS == now)
+                if (_CTS == cts)
                 {
                     WorkingTask = null;
                     _CTS = null;

@@ -12,19 +12,19 @@ namespace CALTETIX.ProgramUpdate.Common.Utils
         /// </summary>
         public static bool OpenUri(string uri)
         {
-            bool flag = false;
+            bool opened = false;
 
             try
             {
                 Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
-                flag = true;
+                opened = true;
             }
             catch (Exception ex)
             {
                 Logger.Log(LogLevel.Error, "Open uri:" + uri + " failed, exception: " + ex.Message);
             }
 
-            return flag;
+            return opened;
         }
     }
 }

@@ -180,9 +180,9 @@ namespace CALTETIX.ProgramUpdate.Lib
             Refresh();
         }
 
-        public void SetAndSaveLastNotifyTime(DateTime? dataTime)
+        public void SetAndSaveLastNotifyTime(DateTime? dateTime)
         {
-            LastNotifyTime = dataTime;
+            LastNotifyTime = dateTime;
             Refresh();
         }
 

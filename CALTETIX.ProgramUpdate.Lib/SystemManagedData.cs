@@ -205,7 +205,7 @@ namespace CALTETIX.ProgramUpdate.Lib
                     }
                 }
 
-                foreach (var item in APISettings.Instance.XmlHistoryFilePath())
+                foreach (var item in APISettings.Instance.XmlHistoryFilePaths())
                 {
                     if (File.Exists(item))
                     {

@@ -43,7 +43,7 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
         /// <summary>
         /// The files of the updaters that the newest check list no longer names.
         /// </summary>
-        public IEnumerable<string> XmlHistoryFilePath()
+        public IEnumerable<string> XmlHistoryFilePaths()
         {
             return Directory.GetFiles(Folder, "LookupUpdaterHistory_*.xml").OrderBy(path => path);
         }

@@ -33,11 +33,11 @@ namespace CALTETIX.ProgramUpdate.Tool
             InitializeComponent();
             SystemParameters.StaticPropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(SystemParameters_StaticPropertyChanged);
             Closed += (s, e) => SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged;
-            _updateWindowWM = new UpdateWindowViewModel();
+            _updateWindowVM = new UpdateWindowViewModel();
             InitUpdatesWindowViewModel();
             Resize();
-            DataContext = _updateWindowWM;
-            if (_updateWindowWM.IsFirstLaunch())
+            DataContext = _updateWindowVM;
+            if (_updateWindowVM.IsFirstLaunch())
             {
                 if (_agreementPage == null)
                 {
@@ -81,7 +81,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// </summary>
         public void ShowUpdatesPage()
         {
-            if (_updateWindowWM.IsFirstLaunch())
+            if (_updateWindowVM.IsFirstLaunch())
             {
                 if (_agreementPage == null)
                 {
@@ -103,7 +103,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// </summary>
         public void ShowUpdatesNoNeedPage()
         {
-            if (_updateWindowWM.IsFirstLaunch())
+            if (_updateWindowVM.IsFirstLaunch())
             {
                 if (_agreementPage == null)
                 {
@@ -226,7 +226,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// </summary>
         private void InitUpdatesWindowViewModel()
         {
-            this.StateChanged += new EventHandler(_updateWindowWM.StateChanged);
+            this.StateChanged += new EventHandler(_updateWindowVM.StateChanged);
             // WndPorc makes the close button a system button, so its click arrives as Closing:
             // while the overlay is visible it cancels the check, as OnRequestClose does.
             this.Closing += (s, e) =>
@@ -237,15 +237,15 @@ namespace CALTETIX.ProgramUpdate.Tool
                     OnRequestClose();
                 }
             };
-            _updateWindowWM.OnRequestClose += (s, e) =>
+            _updateWindowVM.OnRequestClose += (s, e) =>
             {
                 OnRequestClose();
             };
-            _updateWindowWM.OnRequestMinimize += (s, e) =>
+            _updateWindowVM.OnRequestMinimize += (s, e) =>
             {
                 WindowState = WindowState.Minimized;
             };
-            _updateWindowWM.OnRequestMaximize += (s, e) =>
+            _updateWindowVM.OnRequestMaximize += (s, e) =>
             {
                 var handle = new WindowInteropHelper(this).Handle;
                 // The ratio of the primary screen's working height in device pixels to its
@@ -257,11 +257,11 @@ namespace CALTETIX.ProgramUpdate.Tool
                 MaxHeight = window.WorkingArea.Height / ratio;
                 WindowState = WindowState.Maximized;
             };
-            _updateWindowWM.OnRequestRestore += (s, e) =>
+            _updateWindowVM.OnRequestRestore += (s, e) =>
             {
                 WindowState = WindowState.Normal;
             };
-            _updateWindowWM.OnHandleMessage += _UpdateWindowWM_OnHandleMessage;
+            _updateWindowVM.OnHandleMessage += UpdateWindowVM_OnHandleMessage;
         }
         /// <summary>
         /// Caps the window to the primary screen: MaxHeight becomes the maximized height, and
@@ -282,7 +282,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// Dispatches view-model messages by their runtime type; a message of any other type is
         /// ignored.
         /// </summary>
-        private void _UpdateWindowWM_OnHandleMessage(object sender, MessageEventArgs e)
+        private void UpdateWindowVM_OnHandleMessage(object sender, MessageEventArgs e)
         {
             if (e.Msg is NavigateToUpdatesNoNeedPageMessage)
             {
@@ -296,7 +296,7 @@ namespace CALTETIX.ProgramUpdate.Tool
             {
                 // The agreement is recorded through the view model before the updates page is
                 // shown.
-                _updateWindowWM?.AgreePolicy();
+                _updateWindowVM?.AgreePolicy();
                 NavigateToUpdatesPage();
             }
             else if (e.Msg is DisagreePolicyMessage)
@@ -336,7 +336,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         {
             if (show)
             {
-                _updateWindowWM?.StartLoadAnimation(() =>
+                _updateWindowVM?.StartLoadAnimation(() =>
                 {
                     OnAnimationTimer();
                 });
@@ -348,7 +348,7 @@ namespace CALTETIX.ProgramUpdate.Tool
             }
             else
             {
-                _updateWindowWM?.StopLoadAnimation();
+                _updateWindowVM?.StopLoadAnimation();
                 Dispatcher.InvokeAsync(() =>
                 {
                     window_chrome.CaptionHeight = 80;
@@ -383,7 +383,7 @@ namespace CALTETIX.ProgramUpdate.Tool
                 {
                     ShowLoadingPage(false);
                 });
-                _updateWindowWM?.InterruptUpdateUpdaters();
+                _updateWindowVM?.InterruptUpdateUpdaters();
             }
             else
             {
@@ -396,7 +396,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// Created in the constructor and shared by every handler here; the page fields below stay
         /// null until a page is first shown.
         /// </summary>
-        readonly UpdateWindowViewModel _updateWindowWM;
+        readonly UpdateWindowViewModel _updateWindowVM;
         UpdatesPage _updatesPage;
         UpdatesNoNeedPage _updatesNoNeedPage;
         AgreementPage _agreementPage;

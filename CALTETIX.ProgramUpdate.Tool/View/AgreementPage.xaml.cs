@@ -23,15 +23,15 @@ namespace CALTETIX.ProgramUpdate.Tool.View
     /// </summary>
     public partial class AgreementPage : Page
     {
-        private readonly AgreementPageViewModel _agreementPageWM;
+        private readonly AgreementPageViewModel _agreementPageVM;
 
         public AgreementPage()
         {
             InitializeComponent();
 
-            _agreementPageWM = new AgreementPageViewModel();
+            _agreementPageVM = new AgreementPageViewModel();
 
-            DataContext = _agreementPageWM;
+            DataContext = _agreementPageVM;
 
             Loaded += AgreementPage_Loaded;
             InitializeWebViewAsync();
@@ -62,7 +62,7 @@ namespace CALTETIX.ProgramUpdate.Tool.View
             webView.WebMessageReceived += (sender, args) =>
             {
                 // Once BtnEnabled is true, further scroll messages are ignored.
-                if (!_agreementPageWM.BtnEnabled) OnScrolled();
+                if (!_agreementPageVM.BtnEnabled) OnScrolled();
             };
             webView.NavigationCompleted += (sender, args) =>
             {
@@ -107,7 +107,7 @@ namespace CALTETIX.ProgramUpdate.Tool.View
                     // scrollTop of 595 already counts as the end.
                     if (webviewWindowInfo.scrollTop + webviewWindowInfo.windowHeight >= webviewWindowInfo.documentHeight - 5)
                     {
-                        _agreementPageWM.BtnEnabled = true;
+                        _agreementPageVM.BtnEnabled = true;
                     }
                 }
             }

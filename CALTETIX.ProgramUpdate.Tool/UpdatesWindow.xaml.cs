@@ -124,7 +124,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         {
             base.OnSourceInitialized(e);
             // The window handle exists from here on, so the caption-button hit test can be hooked.
-            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle)?.AddHook(WndPorc);
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle)?.AddHook(WndProc);
         }
 
         /// <summary>
@@ -170,7 +170,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         /// rectangle as the matching system button. Any other point returns zero with handled left
         /// false, so default handling applies.
         /// </summary>
-        protected virtual IntPtr WndPorc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        protected virtual IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
             if (WM_NCHITTEST == msg)
             {
@@ -227,7 +227,7 @@ namespace CALTETIX.ProgramUpdate.Tool
         private void InitUpdatesWindowViewModel()
         {
             this.StateChanged += new EventHandler(_updateWindowVM.StateChanged);
-            // WndPorc makes the close button a system button, so its click arrives as Closing:
+            // WndProc makes the close button a system button, so its click arrives as Closing:
             // while the overlay is visible it cancels the check, as OnRequestClose does.
             this.Closing += (s, e) =>
             {

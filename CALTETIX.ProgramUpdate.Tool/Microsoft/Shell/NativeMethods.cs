@@ -20,20 +20,20 @@ namespace Microsoft.Shell
 
         public static string[] CommandLineToArgvW(string cmdLine)
         {
-            IntPtr pNumArgs = IntPtr.Zero;
+            IntPtr pArgv = IntPtr.Zero;
             try
             {
                 int numArgs = 0;
-                pNumArgs = _CommandLineToArgvW(cmdLine, out numArgs);
+                pArgv = _CommandLineToArgvW(cmdLine, out numArgs);
                 // A null result means the call failed, and it is reported as a Win32Exception.
-                if (pNumArgs == IntPtr.Zero)
+                if (pArgv == IntPtr.Zero)
                     throw new System.ComponentModel.Win32Exception();
                 string[] argv = new string[numArgs];
                 for (int i = 0; i < numArgs; ++i)
                 {
                     // The result is an array of string pointers, so entry i sits at i times the
                     // pointer size: byte 16 for the third argument in a 64-bit process.
-                    IntPtr pStr = Marshal.ReadIntPtr(pNumArgs, i * Marshal.SizeOf(typeof(IntPtr)));
+                    IntPtr pStr = Marshal.ReadIntPtr(pArgv, i * Marshal.SizeOf(typeof(IntPtr)));
                     argv[i] = Marshal.PtrToStringUni(pStr);
                 }
  
@@ -42,7 +42,7 @@ namespace Microsoft.Shell
             finally
             {
                 // Runs on success and on failure alike, releasing the native array with LocalFree.
-                _LocalFree(pNumArgs);
+                _LocalFree(pArgv);
             }
         }
 

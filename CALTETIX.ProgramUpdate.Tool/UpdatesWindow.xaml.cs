@@ -253,8 +253,8 @@ namespace CALTETIX.ProgramUpdate.Tool
                 // gives 1.5. The monitor holding the window then sets MaxHeight, so a 1400 px
                 // working area becomes about 933.3 units.
                 var ratio = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height / SystemParameters.MaximizedPrimaryScreenHeight;
-                var window = System.Windows.Forms.Screen.FromHandle(handle);
-                MaxHeight = window.WorkingArea.Height / ratio;
+                var screen = System.Windows.Forms.Screen.FromHandle(handle);
+                MaxHeight = screen.WorkingArea.Height / ratio;
                 WindowState = WindowState.Maximized;
             };
             _updateWindowVM.OnRequestRestore += (s, e) =>

@@ -88,7 +88,7 @@ namespace CALTETIX.ProgramUpdate.Tool.ViewModel
         {
             // The publish is not awaited, so UpdateCheckEvent is raised as soon as the call
             // returns, without waiting for the request to complete.
-            Messenger.PublishAsync(Topics.TOPIC_UPDATE_UPDATER, new UpdateUpdaterMessage(), 10000);          
+            PostMessage(Topics.TOPIC_UPDATE_UPDATER, new UpdateUpdaterMessage());          
             UpdateCheckEvent?.Invoke(this, null);
         }
 

@@ -58,7 +58,6 @@ namespace CALTETIX.ProgramUpdate.Tool
             var args = Environment.GetCommandLineArgs();
             if (args != null)
             {
-                var alist = new List<string>(args);
                 if (args.Contains("/UNINSTALL"))
                 {
                     DesktopNotificationManager.Instance.UninstallNotificaiton();

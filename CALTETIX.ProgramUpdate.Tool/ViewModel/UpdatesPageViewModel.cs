@@ -109,7 +109,7 @@ namespace CALTETIX.ProgramUpdate.Tool.ViewModel
         private void OnMessage(IMessage msg)
         {
             // Any other message type arriving on this topic is ignored.
-            if (msg is UpdateUpdaterMessage updaterMessage)
+            if (msg is UpdateUpdaterMessage)
             {
                 UpdateItemsSource();
             }

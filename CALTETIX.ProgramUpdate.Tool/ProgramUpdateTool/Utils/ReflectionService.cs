@@ -18,12 +18,7 @@ namespace ProgramUpdateTool.Utils
 
         public static object ReflectGetProperty(this object target, string propertyName)
         {
-            var _ = string.IsNullOrWhiteSpace(propertyName);
-
             var propertyInfo = target.GetType().GetProperty(propertyName, BindingFlags);
-
-            _ = null == propertyInfo;
-
 
             return propertyInfo.GetValue(target, null);
         }
@@ -34,8 +29,6 @@ namespace ProgramUpdateTool.Utils
             System.Type[] argTypes,
             object[] parameters)
         {
-            var _ = string.IsNullOrWhiteSpace(methodName);
-
             // The argTypes array picks an overload by its exact parameter types, so the parameters
             // passed to Invoke must line up with it.
             var methodInfo = target.GetType().GetMethod(
@@ -44,8 +37,6 @@ namespace ProgramUpdateTool.Utils
                 null,
                 argTypes,
                 null);
-
-            _ = null == methodInfo;
 
             return methodInfo.Invoke(target, parameters);
         }

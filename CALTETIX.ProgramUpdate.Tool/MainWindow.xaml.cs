@@ -159,8 +159,7 @@ namespace CALTETIX.ProgramUpdate.Tool
             var arglist = Environment.GetCommandLineArgs();
             if (arglist != null)
             {
-                var alist = new List<string>(arglist);
-                return alist.Contains(arg);
+                return new List<string>(arglist).Contains(arg);
             }
             return false;
         }

@@ -47,8 +47,7 @@ namespace CALTETIX.ProgramUpdate.Tool
             var args = Environment.GetCommandLineArgs();
             if (args != null)
             {
-                var alist = new List<string>(args);
-                if (alist.Contains("/CLOSE")) return false;
+                if (new List<string>(args).Contains("/CLOSE")) return false;
             }
             return true;
         }

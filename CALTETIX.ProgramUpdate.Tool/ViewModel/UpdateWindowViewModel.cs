@@ -277,8 +277,7 @@ namespace CALTETIX.ProgramUpdate.Tool.ViewModel
         public async Task InterruptUpdateUpdaters()
         {
             // Sends an empty InterruptUpdateUpdaters request and completes when the reply arrives.
-            var emptyRequest = new EmptyRequest();
-            await Subject.RequestAsync<EmptyRequest, EmptyResponse>(IPCTopic.InterruptUpdateUpdaters, emptyRequest);
+            await Subject.RequestAsync<EmptyRequest, EmptyResponse>(IPCTopic.InterruptUpdateUpdaters, new EmptyRequest());
         }
 
         #region Message processing

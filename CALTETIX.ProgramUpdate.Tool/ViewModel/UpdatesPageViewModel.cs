@@ -123,8 +123,7 @@ namespace CALTETIX.ProgramUpdate.Tool.ViewModel
             int retry = 5;
             while (retry-- > 0)
             {
-                var emptyRequest = new EmptyRequest();
-                var response = await Subject.RequestAsync<EmptyRequest, UpdaterInfosResponse>(IPCTopic.GetUpdaterInfos, emptyRequest);
+                var response = await Subject.RequestAsync<EmptyRequest, UpdaterInfosResponse>(IPCTopic.GetUpdaterInfos, new EmptyRequest());
                 if (response.Content != null && response.Content.UpdaterInfos != null)
                 {
                     // The result is always reported as Updated here, whatever the service did, and

@@ -186,9 +186,6 @@ namespace CALTETIX.ProgramUpdate.Lib
             Refresh();
         }
 
-        /// <summary>
-        /// 第2回修正対応 #13
-        /// </summary>
         public void LoadLocalData()
         {
             try
@@ -220,7 +217,7 @@ namespace CALTETIX.ProgramUpdate.Lib
         }
 
         /// <summary>
-        /// ＡＰＩを実行し、更新プログラムデータを確認する＠第2回修正対応 #25
+        /// ＡＰＩを実行し、更新プログラムデータを確認する
         /// </summary>
         /// <returns></returns>
         public async Task<LookupUpdaterResult> LookupUpdater(UpdateTarget target = UpdateTarget.All)

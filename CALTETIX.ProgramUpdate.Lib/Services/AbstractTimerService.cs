@@ -167,7 +167,7 @@ namespace CALTETIX.ProgramUpdate.Lib.Services
         }
 
         /// <summary>
-        /// ＣＨ２／ＣＨ２補－１＠第2回修正対応 #4 直列実行
+        /// 直列実行
         /// </summary>
         /// <returns></returns>
         public async Task RunWaitResultAsync(int timeout = 60000 /* 1 minute */ )
